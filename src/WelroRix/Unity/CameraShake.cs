@@ -1,9 +1,8 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Serialization;
 using ELLEDEX.Entities.SubComponents;
-using ELLEDEX.GameState;
+using MM.GameState;
 
 namespace WelroRix.Unity
 {

@@ -268,6 +268,7 @@ namespace ELLEDEX.CameraSystem.Ingame
 			{
 				//player events
 				UnityEventManager<PlayerEntityEvent>.Instance.AddListener<PlayerToggleWandEvent>(this.OnToggledWand);
+				UnityEventManager<PlayerEntityEvent>.Instance.AddListener<PlayerToggleZoomEvent>(_event => this.ToggleZoom());
 
 				//camera events
 				UnityEventManager<GeneralGameEvent>.Instance.AddListener<SetCameraFocusEvent>(this.SetCameraFocusOverride);
@@ -575,10 +576,10 @@ namespace ELLEDEX.CameraSystem.Ingame
 			if (_event.m_tTransformFocus != null)
 			{
 				this.SetCameraFocusOverride(new CameraFocusOverride(
-					transformFocus: _event.m_tTransformFocus,
-					fCameraAnchorSmoothTime: _event.m_cameraFocusData.m_fCameraAnchorSmoothTime,
-					fCameraFieldOfView: _event.m_cameraFocusData.m_fCameraFieldOfView,
-					fZoomSmoothTime: _event.m_cameraFocusData.m_fZoomSmoothTime));
+					_fCameraFocusTransform: _event.m_tTransformFocus,
+					_fCameraAnchorSmoothTime: _event.m_cameraFocusData.m_fCameraAnchorSmoothTime,
+					_fCameraFieldOfView: _event.m_cameraFocusData.m_fCameraFieldOfView,
+					_fZoomSmoothTime: _event.m_cameraFocusData.m_fZoomSmoothTime));
 			}
 			else
 			{

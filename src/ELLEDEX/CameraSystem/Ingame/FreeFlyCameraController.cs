@@ -1,6 +1,6 @@
 using System;
 using WelroRix.Singletons;
-using ELLEDEX.Entities;
+using MM.Entities;
 using UnityEngine;
 
 namespace ELLEDEX.CameraSystem.Ingame

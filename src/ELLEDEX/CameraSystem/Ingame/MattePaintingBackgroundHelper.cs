@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using WelroRix.Debug;
 using WelroRix.Unity;
 using ELLEDEX.Environment;
 using UnityEngine;

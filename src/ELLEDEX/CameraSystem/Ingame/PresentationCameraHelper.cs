@@ -1,5 +1,4 @@
 using System;
-using WelroRix.Attributes;
 using WelroRix.Singletons;
 using WelroRix.Unity;
 using WelroRix.Unity.EventManager;

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace MM.CharacterCreation
+{
+	public interface ICharacterCreatorCamera
+	{
+		void ISetCameraAnchor(Transform _tAnchor);
+	}
+}
