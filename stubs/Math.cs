@@ -74,32 +74,13 @@ namespace UnityEngine
         public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed)
             => SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
 
-        // Critically damped spring (Game Programming Gems 4, ch. 1.10), clamped so it never overshoots.
+        // Each axis follows Mathf.SmoothDamp's spring.
         public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
         {
-            smoothTime = Math.Max(0.0001f, smoothTime);
-            float omega = 2f / smoothTime;
-            float k = omega * deltaTime;
-            float exp = 1f / (1f + k + 0.48f * k * k + 0.235f * k * k * k);
-
-            Vector3 change = current - target;
-            Vector3 originalTarget = target;
-            float maxChange = maxSpeed * smoothTime;
-            float sq = change.sqrMagnitude;
-            if (sq > maxChange * maxChange)
-                change = change / (float)Math.Sqrt(sq) * maxChange;
-            target = current - change;
-
-            Vector3 temp = (currentVelocity + omega * change) * deltaTime;
-            currentVelocity = (currentVelocity - omega * temp) * exp;
-            Vector3 output = target + (change + temp) * exp;
-
-            if (Dot(originalTarget - current, output - originalTarget) > 0f)
-            {
-                output = originalTarget;
-                currentVelocity = deltaTime > 0f ? (output - originalTarget) / deltaTime : zero;
-            }
-            return output;
+            return new Vector3(
+                Mathf.SmoothDamp(current.x, target.x, ref currentVelocity.x, smoothTime, maxSpeed, deltaTime),
+                Mathf.SmoothDamp(current.y, target.y, ref currentVelocity.y, smoothTime, maxSpeed, deltaTime),
+                Mathf.SmoothDamp(current.z, target.z, ref currentVelocity.z, smoothTime, maxSpeed, deltaTime));
         }
 
         public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
@@ -301,30 +282,23 @@ namespace UnityEngine
         public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed)
             => SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
 
-        // Critically damped spring (Game Programming Gems 4, ch. 1.10), clamped so it never overshoots.
+        // The critically damped spring of Game Programming Gems 4 (ch. 1.10): the distance left is
+        // limited to maxSpeed * smoothTime, and a step that would pass the target ends on it.
         public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
         {
-            smoothTime = Math.Max(0.0001f, smoothTime);
-            float omega = 2f / smoothTime;
-            float k = omega * deltaTime;
-            float exp = 1f / (1f + k + 0.48f * k * k + 0.235f * k * k * k);
-
-            float change = current - target;
-            float originalTarget = target;
-            float maxChange = maxSpeed * smoothTime;
-            change = Clamp(change, -maxChange, maxChange);
-            target = current - change;
-
-            float temp = (currentVelocity + omega * change) * deltaTime;
-            currentVelocity = (currentVelocity - omega * temp) * exp;
-            float output = target + (change + temp) * exp;
-
-            if ((originalTarget - current > 0f) == (output > originalTarget))
+            float fOmega = 2f / Math.Max(0.0001f, smoothTime);
+            float fStep = fOmega * deltaTime;
+            float fDecay = 1f / (1f + fStep + 0.48f * fStep * fStep + 0.235f * fStep * fStep * fStep);
+            float fOffset = Clamp(current - target, -maxSpeed / fOmega * 2f, maxSpeed / fOmega * 2f);
+            float fSpring = (currentVelocity + fOmega * fOffset) * deltaTime;
+            currentVelocity = (currentVelocity - fOmega * fSpring) * fDecay;
+            float fNext = current - fOffset + (fOffset + fSpring) * fDecay;
+            if (target != current && (fNext - target) * (target - current) > 0f)
             {
-                output = originalTarget;
                 currentVelocity = 0f;
+                return target;
             }
-            return output;
+            return fNext;
         }
     }
 }
