@@ -126,9 +126,7 @@ namespace UnityEngine
             Type argType = message.StartsWith("OnTrigger", StringComparison.Ordinal) ? typeof(Collider) : null;
             MethodInfo m = FindMessage(mb.GetType(), message, argType);
             if (m is null) return;
-            object result = m.Invoke(mb, BindingFlags.DoNotWrapExceptions, null,
-                argType is null ? null : new object[] { arg }, null);
-            if (result is IEnumerator routine) StartCoroutine(mb, routine); // e.g. IEnumerator Start()
+            m.Invoke(mb, BindingFlags.DoNotWrapExceptions, null, argType is null ? null : new object[] { arg }, null);
         }
 
         // ---- lifecycle ----
@@ -244,7 +242,7 @@ namespace UnityEngine
 #pragma warning disable SYSLIB0050 // [Serializable]/[NonSerialized] flags are what Unity's serializer reads
 
         // What Unity's serializer does before Awake: null serialized fields of type AnimationCurve or
-        // of a [Serializable] class get an instance (arrays, List<T> and strings get empty values).
+        // of a [Serializable] class get an instance, arrays an empty one.
         internal static void InitSerializedFields(Component c)
         {
             const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
@@ -263,10 +261,8 @@ namespace UnityEngine
 
         private static object NewSerializedValue(Type t)
         {
-            if (t == typeof(string)) return "";
             if (t == typeof(AnimationCurve)) return new AnimationCurve();
             if (t.IsArray) return t.GetArrayRank() == 1 ? Array.CreateInstance(t.GetElementType(), 0) : null;
-            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(t);
             bool serializableClass = t.IsClass && !t.IsAbstract && !t.ContainsGenericParameters
                 && (t.Attributes & TypeAttributes.Serializable) != 0
                 && !typeof(Object).IsAssignableFrom(t) && !typeof(Delegate).IsAssignableFrom(t)
@@ -371,12 +367,9 @@ namespace UnityEngine
             object current = co.m_routine.Current;
             co.m_yieldFrame = s_frame;
             co.m_waitUntil = current is WaitForSeconds w ? s_time + w.m_seconds : double.NegativeInfinity;
-            co.m_waitFor = current as Coroutine;
-            if (current is IEnumerator nested) co.m_waitFor = StartCoroutine(co.m_owner, nested);
         }
 
-        // yield null: next frame; WaitForSeconds(s): once Time.time >= yield time + s; a Coroutine
-        // (or nested IEnumerator): once it has finished.
+        // yield null: next frame; WaitForSeconds(s): once Time.time >= yield time + s.
         private static void RunCoroutines()
         {
             foreach (Coroutine co in s_coroutines.ToList())
@@ -387,8 +380,7 @@ namespace UnityEngine
                     co.m_done = true;
                     continue;
                 }
-                if (s_frame > co.m_yieldFrame && s_time >= co.m_waitUntil - 1e-9
-                    && (co.m_waitFor is null || co.m_waitFor.m_done))
+                if (s_frame > co.m_yieldFrame && s_time >= co.m_waitUntil - 1e-9)
                     Advance(co);
             }
             s_coroutines.RemoveAll(co => co.m_done);

@@ -168,7 +168,6 @@ namespace UnityEngine
         internal bool m_done;
         internal int m_yieldFrame;
         internal double m_waitUntil;
-        internal Coroutine m_waitFor;
 
         internal Coroutine() { }
     }
