@@ -152,11 +152,6 @@ namespace UnityEngine
         public Coroutine StartCoroutine(IEnumerator routine) => EngineLoop.StartCoroutine(this, routine);
 
         public void StopCoroutine(IEnumerator routine) => EngineLoop.StopCoroutine(this, routine);
-
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine is not null) routine.m_done = true;
-        }
     }
 
     public class YieldInstruction { }

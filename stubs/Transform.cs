@@ -41,13 +41,6 @@ namespace UnityEngine
         }
 
         public Vector3 right => rotation * Vector3.right;
-        public Vector3 up => rotation * Vector3.up;
-
-        public Transform parent
-        {
-            get => m_parent;
-            set => SetParent(value);
-        }
 
         public Transform root
         {
