@@ -81,6 +81,16 @@ namespace CameraSystem.Tests
 			AssertNear(new Vector3(6f, 0f, 0f), Rig);
 			Assert.Equal(Mathf.Lerp(17.5f, 30f, (12f - 5f) / (25f - 5f)), Fov, .01f);
 			AssertNear(Rig, s.AudioListener.position);
+
+			// an on-screen target: the zoom measures from P1's center to the mean of P2's center
+			// (or its mean with P1's aim cursor) and the target
+			Spawn(new Vector3(6f, 0f, 0f), true);
+			EngineLoop.Step(180);
+			Assert.Equal(Mathf.Lerp(17.5f, 30f, (9f - 5f) / (25f - 5f)), Fov, .01f);
+			SendPlayer(new PlayerTargetingDataChangedEvent { m_iRePlayer = 0, m_targetingData = { bIsAiming = true } });
+			EngineLoop.Step(180);
+			Vector3 v3ZoomB = ((new Vector3(12f, 1f, 0f) + new Vector3(0f, 0f, 4f)) / 2f + new Vector3(6f, 1f, 0f)) / 2f;
+			Assert.Equal(Mathf.Lerp(17.5f, 30f, (Vector3.Distance(Vector3.up, v3ZoomB) - 5f) / (25f - 5f)), Fov, .01f);
 		}
 
 		[Fact]
@@ -239,6 +249,13 @@ namespace CameraSystem.Tests
 
 			Send(new PlayerLifetimeStatsEvent { m_bLifetimeStatsActive = false });
 			AssertFov(17.5f, 300);
+			AssertNear(Vector3.zero, s.Camera.transform.localPosition);
+
+			// with no controlled entity for player one there is nothing to frame
+			EntityPossessionManager.Instance.GetPlayerController(0).CurrentControlledEntity = null;
+			EngineLoop.Step();
+			Send(new PlayerLifetimeStatsEvent { m_bLifetimeStatsActive = true });
+			AssertFov(17.5f);
 			AssertNear(Vector3.zero, s.Camera.transform.localPosition);
 		}
 

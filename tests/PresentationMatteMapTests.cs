@@ -55,7 +55,8 @@ namespace CameraSystem.Tests
 			Transform tObject = Obj(helper), tAnchor = helper.PresentationCameraData.tCameraPositionAnchor;
 			tPlayer.position = new Vector3(2f, 0f, 1f);
 			EngineLoop.Step();
-			AssertNear(Fwd(-45f), helper.transform.forward);
+			// the forced rotation is for edit mode only
+			AssertNear(Vector3.forward, helper.transform.forward);
 			tObject.localRotation = Quaternion.Euler(0f, 10f, 0f);
 			Quaternion qObject = tObject.rotation;
 
@@ -73,6 +74,8 @@ namespace CameraSystem.Tests
 			EngineLoop.Step(60);
 			Assert.Equal(12f, scene.Camera.fieldOfView, 1);
 			AssertNear(new Vector3(2f, 0f, 1f), tRig.position);
+			// the preview rotates the objects again before the stop reverts them
+			helper.RotateObjectsTowardsCamera(tParent);
 
 			Send(Stop(helper.gameObject));
 			Assert.Equal("inoutinout", m_strLog);
@@ -178,6 +181,10 @@ namespace CameraSystem.Tests
 			AssertNear(Vector3.zero, scene.Layers[0].transform.localPosition);
 			AssertNear(new Vector3(0f, 0f, 10f), scene.Layers[1].transform.localPosition);
 			AssertNear(Vector3.one, scene.BackgroundAnchor.localScale);
+
+			// outside the trigger a daytime change leaves the reverted materials alone
+			DaytimeManager.s_onDaytimeChangedEvent?.Invoke();
+			Assert.Equal(arDefaults, scene.Layers.Select(_layer => _layer.material));
 		}
 
 		private static Transform Map(Vector3 _v3Position)

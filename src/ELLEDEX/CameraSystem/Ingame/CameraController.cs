@@ -246,6 +246,7 @@ namespace ELLEDEX.CameraSystem.Ingame
 			OnAudioListenerInitialized = null;
 			EntityPossessionManager.OnPlayersTeleportedAfterFixedUpdate -= this.TryFollowPlayersAfterTeleport;
 			GameStateManager.OnGameStateChanged -= this.OnGameStateChanged;
+			PlayerEntitySpawner.OnPlayerEnititySpawned -= this.OnPlayerEnititySpawned;
 			bOneTimePlayerTeleportationFollowBlock = false;
 
 		}
@@ -434,12 +435,9 @@ namespace ELLEDEX.CameraSystem.Ingame
 
 				if (m_iPlayerCount == 2 && this.m_followEntityP2 != null)
 				{
-					// Co-op zoom passes a difference vector as point A and a target average seeded
-					// with zero as point B, so the distance measured is between players' offset
-					// and the targets' mean.
 					this.DistanceBasedZoom(
-						this.m_v3PlayerOneFollowPosition - this.m_v3PlayerTwoFollowPosition,
-						this.v3GetAverageDynamicFollowTargetPosition(Vector3.zero),
+						this.m_followEntityP1.tVisualCenterAnchor.position,
+						this.v3GetAverageDynamicFollowTargetPosition(this.v3GetMultiplayerDistanceBasedZoomPositionB()),
 						this.m_fMaxFovCoop);
 				}
 				else if (this.m_iPlayerCount == 1)
@@ -473,9 +471,7 @@ namespace ELLEDEX.CameraSystem.Ingame
 			Vector3 v3ZoomPositionB = this.m_followEntityP2.tVisualCenterAnchor.position;
 			int iVectorAdds = 0;
 
-			// Starts from P2's center, then adds each aiming or locked player's cursor or locked
-			// target. The sum is divided by the number of adds only, so P2's base position is not
-			// counted in the divisor.
+			// Averages P2's center with each aiming or locked player's cursor or locked target.
 			if (Check(this.m_bPlayerOneIsAiming, this.m_bPlayerOneTargetLocked, this.m_followEntityP1, ref v3ZoomPositionB))
 			{
 				iVectorAdds++;
@@ -488,7 +484,7 @@ namespace ELLEDEX.CameraSystem.Ingame
 
 			if (iVectorAdds > 0)
 			{
-				v3ZoomPositionB /= iVectorAdds;
+				v3ZoomPositionB /= iVectorAdds + 1;
 			}
 
 			return v3ZoomPositionB;
@@ -511,8 +507,8 @@ namespace ELLEDEX.CameraSystem.Ingame
 		}
 
 		/// <summary>
-		/// Averages the seed position together with the on-screen dynamic targets, but divides by
-		/// the target count only. With no on-screen targets the seed is returned unchanged.
+		/// Averages the seed position together with the on-screen dynamic targets. With no on-screen
+		/// targets the seed is returned unchanged.
 		/// </summary>
 		private Vector3 v3GetAverageDynamicFollowTargetPosition(Vector3 _v3Other)
 		{
@@ -535,7 +531,7 @@ namespace ELLEDEX.CameraSystem.Ingame
 
 			if (iCount > 0)
 			{
-				v3CombinedDynamicFollowTargetsPosition /= iCount;
+				v3CombinedDynamicFollowTargetsPosition /= iCount + 1;
 			}
 
 			return v3CombinedDynamicFollowTargetsPosition;
@@ -1301,15 +1297,15 @@ namespace ELLEDEX.CameraSystem.Ingame
 					Vector3 v3LookDirection = -this.m_camera.transform.forward;
 					v3LookDirection.y = 0f;
 					this.m_followEntityP1.transform.forward = v3LookDirection;
+					// The stats framing is an override that never stops by itself. It is cleared when
+					// the stats screen closes, together with the FOV and the local offset.
+					CameraFocusOverride cameraFocusOverride = new CameraFocusOverride(m_followEntityP1.transform, this.m_fCameraAnchorSmoothTime, this.m_fLifetimeStatsFOV, this.m_fZoomSmoothTime);
+					// Reaching the target does not end this override; it stays until the stats screen
+					// closes.
+					cameraFocusOverride.m_bStopAutomatically = false;
+					this.m_v3CameraLocalOffset = this.m_v3LifetimeStatsCameraOffset;
+					this.SetCameraFocusOverride(cameraFocusOverride);
 				}
-				// The stats framing is an override that never stops by itself. It is cleared when
-				// the stats screen closes, together with the FOV and the local offset.
-				CameraFocusOverride cameraFocusOverride = new CameraFocusOverride(m_followEntityP1.transform, this.m_fCameraAnchorSmoothTime, this.m_fLifetimeStatsFOV, this.m_fZoomSmoothTime);
-				// Reaching the target does not end this override; it stays until the stats screen
-				// closes.
-				cameraFocusOverride.m_bStopAutomatically = false;
-				this.m_v3CameraLocalOffset = this.m_v3LifetimeStatsCameraOffset;
-				this.SetCameraFocusOverride(cameraFocusOverride);
 			}
 			else
 			{

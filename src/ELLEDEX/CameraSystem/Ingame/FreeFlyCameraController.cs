@@ -272,7 +272,7 @@ namespace ELLEDEX.CameraSystem.Ingame
 				var v3TargetPosition = EntityManager.Instance.liActivePlayerEntities[0].transform.position + m_v3DirectionToCam * m_fDistanceToPlayer;
 				// Smoothing over 0.25 seconds stops the camera from jittering behind the player.
 				// This replaces keyboard movement entirely for the frame.
-				transform.position = Vector3.SmoothDamp( transform.position, v3TargetPosition, ref m_v3CameraAnchorVelocity, 0.25f );
+				transform.position = Vector3.SmoothDamp( transform.position, v3TargetPosition, ref m_v3CameraAnchorVelocity, 0.25f, Mathf.Infinity, deltaTime );
 			}
 			else
 			{

@@ -193,7 +193,10 @@ namespace ELLEDEX.CameraSystem.Ingame
 		{
 			DaytimeManager.s_onDaytimeChangedEvent -= OnDaytimeChanged;
 			
-			RevertBackgroundMaterial();
+			if( m_bParallaxActive )
+			{
+				RevertBackgroundMaterial();
+			}
 		}
 
 		private void Start( )
@@ -209,9 +212,9 @@ namespace ELLEDEX.CameraSystem.Ingame
 		/// </summary>
 		private void OnDaytimeChanged()
 		{
-			// Daytime changes before the camera first enters the trigger are ignored. The
+			// Daytime changes while the camera is outside the trigger are ignored. The
 			// materials are still chosen on the next enter through GetMaterial.
-			if( m_cameraController == null )
+			if( ! m_bParallaxActive )
 			{
 				return;
 			}

@@ -38,8 +38,8 @@ namespace ELLEDEX.CameraSystem.Ingame
 	#endregion
 
 	/// <summary>
-	/// Runs in edit mode as well, so the gizmo preview and the forced rotation also work in the
-	/// editor.
+	/// Runs in edit mode as well, so the gizmo preview and the forced rotation, which is for edit
+	/// mode only, work in the editor.
 	/// </summary>
 	[ExecuteAlways]
 	public class PresentationCameraHelper : MonoBehaviour
@@ -83,7 +83,7 @@ namespace ELLEDEX.CameraSystem.Ingame
 
 		public void UpdateForcedRotation()
 		{
-			if(     ! m_bForceWorldSpaceRotation )
+			if(     ! m_bForceWorldSpaceRotation || Application.isPlaying )
 				return;
 
 			// Position is kept and the world rotation is replaced outright, so any parent rotation
@@ -127,11 +127,11 @@ namespace ELLEDEX.CameraSystem.Ingame
 				return;
 
 			// Store rotations
-			if( m_arObjectRotationCache == null || m_arObjectRotationCache.Length != m_presentationCameraData.arRotateTowardsCamera.Length )
+			bool bCacheRotations = m_arObjectRotationCache == null || m_arObjectRotationCache.Length != m_presentationCameraData.arRotateTowardsCamera.Length;
+			if( bCacheRotations )
 			{
-				// The cache is resized only when the list length changes. Otherwise it is
-				// overwritten on every call, so it holds the rotations from just before the latest
-				// call.
+				// The rotations are stored only when the cache is made, so repeated calls keep the
+				// ones from before the first call until RevertObjectRotations clears the cache.
 				m_arObjectRotationCache = new Quaternion[ m_presentationCameraData.arRotateTowardsCamera.Length ];
 			}
 
@@ -139,7 +139,8 @@ namespace ELLEDEX.CameraSystem.Ingame
 			{
 				var t = m_presentationCameraData.arRotateTowardsCamera[i];
 				
-				m_arObjectRotationCache[i] = t.localRotation;
+				if( bCacheRotations )
+					m_arObjectRotationCache[i] = t.localRotation;
 
 				var v3DirToCamera = _tCamera.position - t.position;
 				// Flattening the direction keeps objects upright and turns them only around Y. If
@@ -192,6 +193,8 @@ namespace ELLEDEX.CameraSystem.Ingame
 				// size as when the cache was filled.
 				m_presentationCameraData.arRotateTowardsCamera[i].localRotation = m_arObjectRotationCache[i];
 			}
+
+			m_arObjectRotationCache = null;
 		}
 
 		public void EnterCameraPresentation()
