@@ -572,7 +572,7 @@ namespace ELLEDEX.CameraSystem.Ingame
 			if (_event.m_tTransformFocus != null)
 			{
 				this.SetCameraFocusOverride(new CameraFocusOverride(
-					_fCameraFocusTransform: _event.m_tTransformFocus,
+					_tCameraFocusTransform: _event.m_tTransformFocus,
 					_fCameraAnchorSmoothTime: _event.m_cameraFocusData.m_fCameraAnchorSmoothTime,
 					_fCameraFieldOfView: _event.m_cameraFocusData.m_fCameraFieldOfView,
 					_fZoomSmoothTime: _event.m_cameraFocusData.m_fZoomSmoothTime));

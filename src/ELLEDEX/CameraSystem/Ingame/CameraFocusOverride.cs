@@ -14,9 +14,9 @@ namespace ELLEDEX.CameraSystem.Ingame
         /// <summary>
         /// Smooth times and field of view are stored as given, with no range checks.
         /// </summary>
-        public CameraFocusOverride(Transform _fCameraFocusTransform, float _fCameraAnchorSmoothTime, float _fCameraFieldOfView, float _fZoomSmoothTime)
+        public CameraFocusOverride(Transform _tCameraFocusTransform, float _fCameraAnchorSmoothTime, float _fCameraFieldOfView, float _fZoomSmoothTime)
         {
-            m_tCameraFocusTarget = _fCameraFocusTransform;
+            m_tCameraFocusTarget = _tCameraFocusTransform;
             m_fCameraAnchorSmoothTime = _fCameraAnchorSmoothTime;
             m_fCameraFieldOfView = _fCameraFieldOfView;
             m_fZoomSmoothTime = _fZoomSmoothTime;

@@ -256,14 +256,14 @@ namespace ELLEDEX.CameraSystem.Ingame
 			if( Input.GetMouseButton( 2 ) )
 			{
 				// get mouse delta in screen space
-				var quatInput                = (Vector2)Input.mousePosition - m_v2MousePostionLast;
+				var v2MouseDelta             = (Vector2)Input.mousePosition - m_v2MousePostionLast;
 
 				// get input proportional to screen height
-				quatInput                   /= Screen.height;
+				v2MouseDelta                /= Screen.height;
 
 				// angle by which to rotate per second relative to mouse's screen movement
-				rotateDir                   += Vector3.up * quatInput.x * deltaTime * m_fRotateSpeed * 360f;
-				rotateDir                   -= m_camera.transform.right * quatInput.y * deltaTime * m_fRotateSpeed * 360f;
+				rotateDir                   += Vector3.up * v2MouseDelta.x * deltaTime * m_fRotateSpeed * 360f;
+				rotateDir                   -= m_camera.transform.right * v2MouseDelta.y * deltaTime * m_fRotateSpeed * 360f;
 			}
 
 			if( m_bKeepDistanceToPlayer )

@@ -15,7 +15,7 @@ namespace ELLEDEX.CameraSystem.Ingame
         /// <summary>
         /// Transform to follow
         /// </summary>
-        private Transform                           m_fFollowTransform;
+        private Transform                           m_tFollowTransform;
 
         #endregion
 
@@ -39,10 +39,10 @@ namespace ELLEDEX.CameraSystem.Ingame
         {
             // Nothing moves until initialization has found a CameraController. The follow target
             // also stays null if no instance existed at that time.
-            if( m_fFollowTransform == null )
+            if( m_tFollowTransform == null )
                 return;
             
-            transform.position = m_fFollowTransform.transform.position;
+            transform.position = m_tFollowTransform.transform.position;
         }
 
         #endregion
@@ -57,7 +57,7 @@ namespace ELLEDEX.CameraSystem.Ingame
             // so both views share one heading. Only the position is copied after that.
             SetCameraControllerRotation();
 
-            m_fFollowTransform = MonoBehaviourSingleton<CameraController>.Instance?.transform;
+            m_tFollowTransform = MonoBehaviourSingleton<CameraController>.Instance?.transform;
         }
 
         /// <summary>
