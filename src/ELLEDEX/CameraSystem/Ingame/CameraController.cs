@@ -472,12 +472,12 @@ namespace ELLEDEX.CameraSystem.Ingame
 			int iVectorAdds = 0;
 
 			// Averages P2's center with each aiming or locked player's cursor or locked target.
-			if (Check(this.m_bPlayerOneIsAiming, this.m_bPlayerOneTargetLocked, this.m_followEntityP1, ref v3ZoomPositionB))
+			if (bTryAddPlayerFocusPosition(this.m_bPlayerOneIsAiming, this.m_bPlayerOneTargetLocked, this.m_followEntityP1, ref v3ZoomPositionB))
 			{
 				iVectorAdds++;
 			}
 
-			if (Check(this.m_bPlayerTwoIsAiming, this.m_bPlayerTwoTargetLocked, this.m_followEntityP2, ref v3ZoomPositionB))
+			if (bTryAddPlayerFocusPosition(this.m_bPlayerTwoIsAiming, this.m_bPlayerTwoTargetLocked, this.m_followEntityP2, ref v3ZoomPositionB))
 			{
 				iVectorAdds++;
 			}
@@ -489,7 +489,7 @@ namespace ELLEDEX.CameraSystem.Ingame
 
 			return v3ZoomPositionB;
 
-			bool Check(bool _bPlayerAiming, bool _bPlayerHardLocked, Entity _entity, ref Vector3 _v3VectorToAddTo)
+			bool bTryAddPlayerFocusPosition(bool _bPlayerAiming, bool _bPlayerHardLocked, Entity _entity, ref Vector3 _v3VectorToAddTo)
 			{
 				if (_bPlayerAiming)
 				{
@@ -708,12 +708,11 @@ namespace ELLEDEX.CameraSystem.Ingame
 				return;
 			}
 
-			// Despite the name, this is true when a presentation view is already active. In that
-			// case the previous helper's rotations are reverted under the fade, and the input rule
-			// set is pushed only for the first entry.
-			bool bNoPresentationCameraActive = this.m_activePresentationCameraHelper != null;
+			// When a presentation view is already active, the previous helper's rotations are
+			// reverted under the fade, and the input rule set is pushed only for the first entry.
+			bool bPresentationCameraActive = this.m_activePresentationCameraHelper != null;
 			Action onFadedIn = _event.m_onLoadingScreenFadedIn;
-			if (bNoPresentationCameraActive)
+			if (bPresentationCameraActive)
 			{
 				onFadedIn += this.m_activePresentationCameraHelper.RevertObjectRotations;
 			}
@@ -726,7 +725,7 @@ namespace ELLEDEX.CameraSystem.Ingame
 			LoadingScreen.RequestFadeIn(TransitionType.Standard, () => OnEnterPresentationCameraScreenFadedIn(onFadedIn, _event.m_onLoadingScreenFadedOut));
 		}
 
-		private void OnEnterPresentationCameraScreenFadedIn(Action _onLoadingScreenFadedIn, Action _onloadingScreenFadedOut)
+		private void OnEnterPresentationCameraScreenFadedIn(Action _onLoadingScreenFadedIn, Action _onLoadingScreenFadedOut)
 		{
 			_onLoadingScreenFadedIn?.Invoke();
 
@@ -739,19 +738,19 @@ namespace ELLEDEX.CameraSystem.Ingame
 			}
 			else
 			{
-				FollowAfterTeleport(_onloadingScreenFadedOut);
+				FollowAfterTeleport(_onLoadingScreenFadedOut);
 			}
 
 			void TryFollowAfterTeleport()
 			{
 				EntityPossessionManager.OnPlayersTeleportedAfterFixedUpdate -= TryFollowAfterTeleport;
-				FollowAfterTeleport(_onloadingScreenFadedOut);
+				FollowAfterTeleport(_onLoadingScreenFadedOut);
 			}
 
-			void FollowAfterTeleport(Action _onloadingScreenFadedOut)
+			void FollowAfterTeleport(Action _onLoadingScreenFadedOut)
 			{
 				this.ApplyPresentationModeSettings();
-				LoadingScreen.RequestFadeOut(TransitionType.Standard, _onloadingScreenFadedOut);
+				LoadingScreen.RequestFadeOut(TransitionType.Standard, _onLoadingScreenFadedOut);
 			}
 		}
 
@@ -781,11 +780,11 @@ namespace ELLEDEX.CameraSystem.Ingame
 			}
 
 			LoadingScreen.RequestTransition(TransitionType.Standard, true,
-				() => RevertPresentationModeSettings(_delegate: _event.m_onLoadingScreenFadedIn),
+				() => RevertPresentationModeSettings(_onLoadingScreenFadedIn: _event.m_onLoadingScreenFadedIn),
 				() => this.FinishRevertPresentationMode(_event.m_onLoadingScreenFadedOut));
 		}
 
-		private void RevertPresentationModeSettings(Action _delegate)
+		private void RevertPresentationModeSettings(Action _onLoadingScreenFadedIn)
 		{
 			this.m_tCameraParent.localPosition = this.m_v3InitialCameraParentLocalPosition;
 			this.m_tCameraParent.localRotation = this.m_qInitialCameraParentLocalRotation;
@@ -793,9 +792,9 @@ namespace ELLEDEX.CameraSystem.Ingame
 
 			EntityPossessionManager.Instance.SetPlayerVisualState(true);
 
-			_delegate?.Invoke();
+			_onLoadingScreenFadedIn?.Invoke();
 
-			// Cleared after the callback so the delegate still sees the presentation as active.
+			// Cleared after the callback so it still sees the presentation as active.
 			this.m_activePresentationCameraHelper = null;
 		}
 
