@@ -521,7 +521,7 @@ namespace ELLEDEX.CameraSystem.Ingame
 				{
 					// Unlike the mean used for the anchor, this does not skip defeated or
 					// hard-locked targets.
-					if (MonoBehaviourSingleton<LineOfSightManager>.Instance.bIsLineOfSightObjectOnScreen(this.m_liDynamicEntityFollowTargets[iEntityFollowTarget]))
+					if (LineOfSightManager.Instance.bIsLineOfSightObjectOnScreen(this.m_liDynamicEntityFollowTargets[iEntityFollowTarget]))
 					{
 						v3CombinedDynamicFollowTargetsPosition += this.m_liDynamicEntityFollowTargets[iEntityFollowTarget].tVisualCenterAnchor.position;
 						iCount++;
@@ -956,7 +956,7 @@ namespace ELLEDEX.CameraSystem.Ingame
 			{
 				if (!this.m_liDynamicEntityFollowTargets[iTarget].bDefeated
 					&& !bIsHardlockedByAnyPlayer(this.m_liDynamicEntityFollowTargets[iTarget])
-					&& MonoBehaviourSingleton<LineOfSightManager>.Instance.bIsLineOfSightObjectOnScreen(this.m_liDynamicEntityFollowTargets[iTarget]))
+					&& LineOfSightManager.Instance.bIsLineOfSightObjectOnScreen(this.m_liDynamicEntityFollowTargets[iTarget]))
 				{
 					v3MeanPosition += this.v3CalculateCameraAnchorFollowPosition(
 						this.m_liDynamicEntityFollowTargets[iTarget],

@@ -1,4 +1,3 @@
-using WelroRix.Singletons;
 using WelroRix.Unity;
 using UnityEngine;
 
@@ -57,7 +56,7 @@ namespace ELLEDEX.CameraSystem.Ingame
             // so both views share one heading. Only the position is copied after that.
             SetCameraControllerRotation();
 
-            m_tFollowTransform = MonoBehaviourSingleton<CameraController>.Instance?.transform;
+            m_tFollowTransform = CameraController.Instance?.transform;
         }
 
         /// <summary>
@@ -65,7 +64,7 @@ namespace ELLEDEX.CameraSystem.Ingame
         /// </summary>
         private void SetCameraControllerRotation()
         {
-            MonoBehaviourSingleton<CameraController>.Instance?.SetCameraControllerRotation( transform.eulerAngles.y );
+            CameraController.Instance?.SetCameraControllerRotation( transform.eulerAngles.y );
         }
 
         #endregion

@@ -1,5 +1,4 @@
 using System;
-using WelroRix.Singletons;
 using WelroRix.Unity;
 using WelroRix.Unity.EventManager;
 using WelroRix.Unity.Extensions;
@@ -201,12 +200,12 @@ namespace ELLEDEX.CameraSystem.Ingame
 		{
 			// Presentation mode is entered and left only through global events that carry this
 			// object. The listeners elsewhere control the real camera.
-			MonoBehaviourSingleton<UnityEventManager<GeneralGameEvent>>.Instance.TriggerEvent( new EnterCameraPresentationModeEvent( null, null, gameObject ) );
+			UnityEventManager<GeneralGameEvent>.Instance.TriggerEvent( new EnterCameraPresentationModeEvent( null, null, gameObject ) );
 		}
 
 		public void StopCameraPresentation()
 		{
-			MonoBehaviourSingleton<UnityEventManager<GeneralGameEvent>>.Instance.TriggerEvent( new StopCameraPresentationModeEvent( null, null, gameObject ) );
+			UnityEventManager<GeneralGameEvent>.Instance.TriggerEvent( new StopCameraPresentationModeEvent( null, null, gameObject ) );
 		}
 
 		/// <summary>
