@@ -57,7 +57,6 @@ namespace UnityEngine
         }
 
         public Transform transform => m_transform;
-        public GameObject gameObject => this;
         public int layer { get; set; }
         public bool activeSelf => m_activeSelf;
 

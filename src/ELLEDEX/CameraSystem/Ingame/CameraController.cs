@@ -864,10 +864,10 @@ namespace ELLEDEX.CameraSystem.Ingame
 
 			// Only the pitch is driven by the curve. The y and z arguments are quaternion
 			// components, not Euler angles.
-			this.m_tCameraParent.transform.localRotation = Quaternion.Euler(
+			this.m_tCameraParent.localRotation = Quaternion.Euler(
 				this.m_fovAngleRemapCurve.Evaluate(this.m_fCurrentFOV),
-				this.m_tCameraParent.transform.localRotation.y,
-				this.m_tCameraParent.transform.localRotation.z);
+				this.m_tCameraParent.localRotation.y,
+				this.m_tCameraParent.localRotation.z);
 		}
 
 		private void MoveCamera()
@@ -1268,7 +1268,7 @@ namespace ELLEDEX.CameraSystem.Ingame
 			mattePaintingObjectData.m_backgroundMeshRenderer.material = mattePaintingObjectData.m_matBackgroundCache;
 			mattePaintingObjectData.m_goBackground.transform.localPosition = mattePaintingObjectData.m_v3BackgroundLocalPositionCache;
 			mattePaintingObjectData.m_matBackgroundCache = null;
-			mattePaintingObjectData.m_goBackground.gameObject.SetActive(false);
+			mattePaintingObjectData.m_goBackground.SetActive(false);
 		}
 
 		internal void RevertAnchorLocalScale()

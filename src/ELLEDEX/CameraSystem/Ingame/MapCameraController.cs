@@ -41,7 +41,7 @@ namespace ELLEDEX.CameraSystem.Ingame
             if( m_tFollowTransform == null )
                 return;
             
-            transform.position = m_tFollowTransform.transform.position;
+            transform.position = m_tFollowTransform.position;
         }
 
         #endregion
