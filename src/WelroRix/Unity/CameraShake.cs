@@ -42,7 +42,7 @@ namespace WelroRix.Unity
 
         #region UNITY
 
-        private List<(CameraShakeData, float)> m_liActiveShakes = new List<(CameraShakeData, float)>();
+        private List<(CameraShakeData shakeData, float fStartTime)> m_liActiveShakes = new List<(CameraShakeData shakeData, float fStartTime)>();
         public static CameraShake Instance { get; private set; }
 
         private void Awake()
@@ -146,7 +146,7 @@ namespace WelroRix.Unity
             
             for (int i = 0; i < m_liActiveShakes.Count; i++)
             {
-                v3Force += m_liActiveShakes[i].Item1.v3GetMagnitude(Time.time - m_liActiveShakes[i].Item2);
+                v3Force += m_liActiveShakes[i].shakeData.v3GetMagnitude(Time.time - m_liActiveShakes[i].fStartTime);
             }
 
             Vector3 v3RandomInsideUnitSphere = UnityEngine.Random.insideUnitSphere;
@@ -162,7 +162,7 @@ namespace WelroRix.Unity
             {
                 // Removal is by age, not by curve value, so a curve that never reaches zero still
                 // stops at duration. The reverse loop keeps indices valid after RemoveAt.
-                if (Time.time - m_liActiveShakes[i].Item2 >= m_liActiveShakes[i].Item1.fDuration)
+                if (Time.time - m_liActiveShakes[i].fStartTime >= m_liActiveShakes[i].shakeData.fDuration)
                     m_liActiveShakes.RemoveAt(i);
             }
         }
