@@ -57,7 +57,7 @@ namespace ELLEDEX.CameraSystem.Ingame
 		/// Holds last frame's mouse position for the middle-button rotation delta. It is refreshed
 		/// every frame, so the delta never carries over a gap in which the button was released.
 		/// </summary>
-		private Vector2             m_v2MousePostionLast;
+		private Vector2             m_v2MousePositionLast;
 
 		private Vector3             m_v3transLookAtTargetOffset;
 		private Vector3             m_v3InternalLookAtMove;
@@ -256,7 +256,7 @@ namespace ELLEDEX.CameraSystem.Ingame
 			if( Input.GetMouseButton( 2 ) )
 			{
 				// get mouse delta in screen space
-				var v2MouseDelta             = (Vector2)Input.mousePosition - m_v2MousePostionLast;
+				var v2MouseDelta             = (Vector2)Input.mousePosition - m_v2MousePositionLast;
 
 				// get input proportional to screen height
 				v2MouseDelta                /= Screen.height;
@@ -343,7 +343,7 @@ namespace ELLEDEX.CameraSystem.Ingame
 				m_camera.transform.Rotate( rotateDir, Space.World );
 			}
 
-			m_v2MousePostionLast = Input.mousePosition;
+			m_v2MousePositionLast = Input.mousePosition;
 
 			m_camera.fieldOfView = s_fFOV;
 		}

@@ -22,7 +22,7 @@ namespace ELLEDEX.CameraSystem.Ingame
         #region MonoBehaviour Methods
 
         /// <summary>
-        /// Subscribing CoreSceneInitializee to InitCameraMapController
+        /// Subscribing CoreSceneInitializer to InitCameraMapController
         /// </summary>
         private void Awake()
         {

@@ -260,7 +260,7 @@ namespace ELLEDEX.CameraSystem.Ingame
 
 			// Settings are applied before the base positions are cached, so the positions read are
 			// the layer positions after the anchor scale and materials are set.
-			SetBackGroundSettings();
+			SetBackgroundSettings();
 
 			CacheMatteBackgroundLocalPosition();
 		}
@@ -384,7 +384,7 @@ namespace ELLEDEX.CameraSystem.Ingame
 		/// <summary>
 		/// Calls all commands to set each layer settings
 		/// </summary>
-		private void SetBackGroundSettings()
+		private void SetBackgroundSettings()
 		{
 			m_cameraController.SetMatteBackgroundAnchorScale( m_fAnchorZoomFactor );
 
